@@ -19,7 +19,7 @@ public class delqueueacl {
         Console.WriteLine("Connecting to "+realm);
         attr = new nSessionAttributes(realm);
         node = new nRealmNode(attr);
-		// Returns without closing the node when not authorised.
+		// Returns when not authorised; the finally below closes the node.
 		if (!node.isAuthorised())
 		{
 			Console.WriteLine("User not authorised on this node " + realm);
@@ -29,13 +29,15 @@ public class delqueueacl {
 		((nRealmNode)node).waitForEntireNameSpace();
 
         searchNode(node);
-
-        ((nRealmNode)node).close();
 		  
       } 
       catch (Exception e)
       { 
         Console.WriteLine(e.Message);
+      }
+      finally
+      {
+        if (node != null) ((nRealmNode)node).close();
       }
    }
    
