@@ -26,7 +26,7 @@ public class delqueueacl {
 			return;
 		}
 	
-		((nRealmNode)node).waitForEntireNameSpace();
+		node.waitForEntireNameSpace();
 
         searchNode(node);
 		  
@@ -37,7 +37,7 @@ public class delqueueacl {
       }
       finally
       {
-        if (node != null) ((nRealmNode)node).close();
+        if (node != null) node.close();
       }
    }
    
@@ -50,7 +50,7 @@ public class delqueueacl {
 					+ p_node.Name);
 			Console.WriteLine("~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~");
 
-			Console.WriteLine("Removing entry for " + "" + name + "@" + host);
+			Console.WriteLine("Removing entry for " + name + "@" + host);
 			// The entry is identified by the string user@host, e.g. "bob" and "box1" give
 			// "bob@box1".
 			p_leaf.removeACLEntry(new nACLEntry(name + "@" + host));
@@ -74,7 +74,7 @@ public class delqueueacl {
 			if (node is nLeafNode) 
 			{
 				nLeafNode leaf = (nLeafNode) node;
-				string nodeName = ((nNode)leaf).getAbsolutePath();
+				string nodeName = leaf.getAbsolutePath();
 				
 				Console.WriteLine("Found queue " + nodeName);
 
@@ -108,7 +108,7 @@ public class delqueueacl {
 	 {
        try 
        {               
-            searchNodes(p_node, ((nContainer)p_node).getNodes());
+            searchNodes(p_node, p_node.getNodes());
        } catch (Exception e) {
            Console.WriteLine(e.Message);
        }
