@@ -66,11 +66,11 @@ public class delqueueacl {
     /// Walks one container level; recurses into sub-containers with the same realm, but a nested
     /// realm restarts through searchNode so its leaves are attributed to that realm.
     /// </summary>
-    private void searchNodes(nRealmNode p_node, IEnumerator enum1) 
+    private void searchNodes(nRealmNode p_node, IEnumerator nodes) 
     {    
-        while (enum1.MoveNext()) 
+        while (nodes.MoveNext()) 
         {
-            Object node = enum1.Current;
+            Object node = nodes.Current;
 			if (node is nLeafNode) 
 			{
 				nLeafNode leaf = (nLeafNode) node;
